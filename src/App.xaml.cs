@@ -1,6 +1,6 @@
 using cctvsupertool.Core;
 using cctvsupertool.Views;
-using Plugin.MtAdmob;
+using MarcTron.Plugin;
 using System;
 using System.Diagnostics;
 using System.Net;
@@ -57,7 +57,7 @@ namespace cctvsupertool
 
             if (UI.showAdsCount > 0)
             {
-                CrossMtAdmob.Current.InitializeSDK();
+                CrossMTAdmob.Current.InitializeSDK();
             }
         }
 

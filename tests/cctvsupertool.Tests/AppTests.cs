@@ -1,0 +1,93 @@
+using System;
+using System.IO;
+using cctvsupertool.Pages;
+using cctvsupertool.Views;
+using Xamarin.Forms;
+using Xunit;
+
+// Device and Application state is global: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace cctvsupertool.Tests
+{
+    /// <summary>Drives the real App through the phone stand-in, as a person would.</summary>
+    public class AppTests : IDisposable
+    {
+        readonly StringWriter output = new StringWriter();
+        readonly string preferences = Path.GetTempFileName();
+
+        public AppTests()
+        {
+            Console.SetOut(output);
+            Environment.SetEnvironmentVariable("PHONE_PREFERENCES", preferences);
+            Environment.SetEnvironmentVariable("PHONE_PERMISSIONS", null);
+            Environment.SetEnvironmentVariable("PHONE_LOCATION", null);
+        }
+
+        public void Dispose() => File.Delete(preferences);
+
+        /// <summary>Starts the app with these saved preferences, then runs the phone's commands.</summary>
+        Phone.Phone Start(string saved, params string[] commands)
+        {
+            File.WriteAllText(preferences, saved);
+            var phone = new Phone.Phone();
+            foreach (var command in commands)
+                phone.Command(command);
+            return phone;
+        }
+
+        static string Text(Phone.Phone phone, string name) =>
+            phone.Find(name) is Label label ? label.Text : ((InputView)phone.Find(name)).Text;
+
+        [Fact]
+        public void LaunchShowsTheSplashUnlessALoginOrChangeIsSaved()
+        {
+            var phone = Start("");
+            Assert.IsType<AppShell>(phone.App.MainPage);
+            Assert.IsType<MainPage>(phone.Top);
+            Assert.Matches("== SplashPage(.|\n)*== MainPage", output.ToString());
+            Assert.DoesNotContain("SDK initialised", output.ToString());
+
+            foreach (var saved in new[] { "login=true\nads=1", "change=true" })
+            {
+                output.GetStringBuilder().Clear();
+                phone = Start(saved);
+                Assert.IsType<AppShell>(phone.App.MainPage);
+                Assert.DoesNotContain("SplashPage", output.ToString());
+                Assert.Equal(saved.Contains("ads=1"), output.ToString().Contains("Ads: SDK initialised"));
+            }
+        }
+
+        [Fact]
+        public void MainMenuButtonsOpenTheirPages()
+        {
+            var phone = Start("login=true", "tap btnWarranty");
+            Assert.IsType<WarrantyCheck>(phone.Top);
+            phone.Command("back");
+            Assert.IsType<MainPage>(phone.Top);
+            phone.Command("tap btnHDD");
+            Assert.IsType<HDDCalc>(phone.Top);
+            Assert.Contains("Ads: interstitial YOUR_ANDROID_INTERSTITIAL_AD_UNIT_ID asked for", output.ToString());
+            Assert.Contains("Ads: interstitial asked to show", output.ToString());
+        }
+
+        [Fact]
+        public void HddCalcGivesTheDiskSpace()
+        {
+            var phone = Start("login=true", "tap btnHDD", "type txtCameras 4", "type txtBitrate 2048", "type txtHours 24", "type txtDays 30", "tap btnCalc");
+            Assert.Equal("2531.25 GB (2.47 TB)", Text(phone, "lblResult"));
+        }
+
+        [Fact]
+        public void HddCalcAlertsOnAFieldThatIsNotAPositiveNumber()
+        {
+            var phone = Start("login=true", "tap btnHDD", "type txtCameras four", "type txtBitrate 2048", "type txtHours 24", "type txtDays 30", "tap btnCalc");
+            Assert.Contains("Alert Alert: Please enter Number of cameras [OK]", output.ToString());
+            phone.Command("type txtCameras 4");
+            phone.Command("type txtDays ");
+            phone.Command("tap btnCalc");
+            Assert.Contains("Alert Alert: Please enter Days to keep [OK]", output.ToString());
+            Assert.Equal("", Text(phone, "lblResult"));
+        }
+    }
+}
