@@ -81,6 +81,7 @@ namespace cctvsupertool.Pages
                         // The service puts a tick or cross image tag into ED; both are removed so
                         // only text shows. A null ED throws here and ends in the error alert.
                         txtWarranty.Text = item.ED.Replace("<img src='/warranty/img/tick.png' />", "").Replace("<img src='/warranty/img/close.png' />", "");
+                        gInfo.IsVisible = true;
                     }
                 }
                 catch (Exception ex)
@@ -92,9 +93,6 @@ namespace cctvsupertool.Pages
                     btnCheck.IsEnabled = true;
                     btnScan.IsEnabled = true;
                     btnCheck.Text = "Check";
-                    // Runs after errors and empty replies too, so the grid then shows whatever the
-                    // labels held before.
-                    gInfo.IsVisible = true;
                 }
             }
             else

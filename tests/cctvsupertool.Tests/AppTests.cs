@@ -1,7 +1,11 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using cctvsupertool.Pages;
 using cctvsupertool.Views;
+using WarrantyService;
 using Xamarin.Forms;
 using Xunit;
 
@@ -34,6 +38,19 @@ namespace cctvsupertool.Tests
             foreach (var command in commands)
                 phone.Command(command);
             return phone;
+        }
+
+        static Microsoft.AspNetCore.Builder.WebApplication warrantyService;
+
+        /// <summary>The app's fixed warranty address reaches the local service through the proxy.</summary>
+        static void UseWarrantyService()
+        {
+            if (warrantyService == null)
+            {
+                warrantyService = WarrantyServer.Build(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
+                warrantyService.StartAsync().Wait();
+            }
+            WebRequest.DefaultWebProxy = new WebProxy(warrantyService.Urls.First());
         }
 
         static string Text(Phone.Phone phone, string name) =>
@@ -88,6 +105,46 @@ namespace cctvsupertool.Tests
             phone.Command("tap btnCalc");
             Assert.Contains("Alert Alert: Please enter Days to keep [OK]", output.ToString());
             Assert.Equal("", Text(phone, "lblResult"));
+        }
+    
+        [Fact]
+        public void WarrantyLookupShowsTheDetailsWithoutImageTags()
+        {
+            UseWarrantyService();
+            var phone = Start("login=true", "tap btnWarranty", "type txtSN NV8CH0001", "tap btnCheck");
+            Assert.True(phone.Find("gInfo") is VisualElement { IsVisible: true });
+            Assert.Equal(new[] { "Northcam", "NV8CH0001", "NVR 8 channels", "2025-03-15", "2035-03-15" },
+                new[] { "txtBrand", "txtSN2", "txtProduct", "txtDOS", "txtWarranty" }.Select(name => Text(phone, name)));
+
+            phone.Command("type txtSN IPC2MP0002");
+            phone.Command("tap btnCheck");
+            Assert.Equal("2021-01-10", Text(phone, "txtWarranty"));
+        }
+
+        [Fact]
+        public void WarrantyLookupErrorsShowNoDetails()
+        {
+            UseWarrantyService();
+            var phone = Start("login=true", "tap btnWarranty", "type txtSN NV8CH0001", "tap btnCheck", "type txtSN UNKNOWN", "tap btnCheck");
+            Assert.False(((VisualElement)phone.Find("gInfo")).IsVisible);
+            Assert.DoesNotContain("Alert", output.ToString());
+
+            var closed = new TcpListener(IPAddress.Loopback, 0);
+            closed.Start();
+            WebRequest.DefaultWebProxy = new WebProxy("http://" + closed.LocalEndpoint);
+            closed.Stop();
+            phone.Command("type txtSN ");
+            phone.Command("tap btnCheck");
+            Assert.Contains("Alert Alert: Please enter Series Number [OK]", output.ToString());
+            Assert.DoesNotContain("Alert Error", output.ToString());
+
+            phone.Command("type txtSN NV8CH0001");
+            phone.Command("tap btnCheck");
+            Assert.Contains("Alert Error: ", output.ToString());
+            Assert.False(((VisualElement)phone.Find("gInfo")).IsVisible);
+            var check = (Button)phone.Find("btnCheck");
+            Assert.True(check.IsEnabled && phone.Find("btnScan") is Button { IsEnabled: true });
+            Assert.Equal("Check", check.Text);
         }
     }
 }
