@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using cctvsupertool.Pages;
 using cctvsupertool.Views;
 using WarrantyService;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
 
@@ -145,6 +146,40 @@ namespace cctvsupertool.Tests
             var check = (Button)phone.Find("btnCheck");
             Assert.True(check.IsEnabled && phone.Find("btnScan") is Button { IsEnabled: true });
             Assert.Equal("Check", check.Text);
+        }
+    
+        [Fact]
+        public void ScanPutsTheParsedSerialInTxtSN()
+        {
+            var phone = Start("login=true", "tap btnWarranty", "tap btnScan", "tap btnLight");
+            Assert.Contains("Torch: ", output.ToString());
+            foreach (var (code, serial) in new[] { ("SN:ABC123,MODEL:X", "ABC123"), ("Model\\nXYZ789", "XYZ789"), ("RAW1", "RAW1") })
+            {
+                phone.Command("scan " + code);
+                Assert.IsType<WarrantyCheck>(phone.Top);
+                Assert.Equal(serial, Text(phone, "txtSN"));
+                phone.Command("tap btnScan");
+            }
+            phone.Command("tap btnClose");
+            Assert.IsType<WarrantyCheck>(phone.Top);
+        }
+
+        [Fact]
+        public void ScanWithTheCameraRefusedShowsTheAlert()
+        {
+            Environment.SetEnvironmentVariable("PHONE_PERMISSIONS", "denied");
+            var phone = Start("login=true", "tap btnWarranty", "tap btnScan");
+            Assert.Contains("Alert Error: Can't use Camera [OK]", output.ToString());
+            Assert.IsType<WarrantyCheck>(phone.Top);
+        }
+
+        [Fact]
+        public void CopyPutsTheShownSerialOnTheClipboard()
+        {
+            UseWarrantyService();
+            Start("login=true", "tap btnWarranty", "type txtSN HDD4TB0003", "tap btnCheck", "type txtSN OTHER", "tap iCopy");
+            Assert.Equal("HDD4TB0003", Clipboard.GetTextAsync().Result);
+            Assert.Contains("Alert Info: Copy SN successful! [OK]", output.ToString());
         }
     }
 }
