@@ -181,5 +181,28 @@ namespace cctvsupertool.Tests
             Assert.Equal("HDD4TB0003", Clipboard.GetTextAsync().Result);
             Assert.Contains("Alert Info: Copy SN successful! [OK]", output.ToString());
         }
+    
+        [Fact]
+        public void ResumeStoresTheLocation()
+        {
+            Environment.SetEnvironmentVariable("PHONE_LOCATION", "13.7563309,100.5017651");
+            Start("login=true", "resume");
+            Assert.Equal((13.756331, 100.501765), (App.lat, App.lng));
+            Assert.Contains("latitude=13.7563309\nlongitude=100.5017651", File.ReadAllText(preferences));
+            Assert.NotEmpty(App.name);
+        }
+
+        [Fact]
+        public void ResumeKeepsTheOldLocationWhenItIsRefusedOrSwitchedOff()
+        {
+            App.lat = 1;
+            App.lng = 2;
+            var phone = Start("login=true", "resume");
+            Environment.SetEnvironmentVariable("PHONE_LOCATION", "13.7563309,100.5017651");
+            Environment.SetEnvironmentVariable("PHONE_PERMISSIONS", "denied");
+            phone.Command("resume");
+            Assert.Equal((1.0, 2.0), (App.lat, App.lng));
+            Assert.Equal("login=true", File.ReadAllText(preferences));
+        }
     }
 }
