@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using cctvsupertool.Pages;
 using cctvsupertool.Views;
 using WarrantyService;
@@ -174,11 +175,11 @@ namespace cctvsupertool.Tests
         }
 
         [Fact]
-        public void CopyPutsTheShownSerialOnTheClipboard()
+        public async Task CopyPutsTheShownSerialOnTheClipboard()
         {
             UseWarrantyService();
             Start("login=true", "tap btnWarranty", "type txtSN HDD4TB0003", "tap btnCheck", "type txtSN OTHER", "tap iCopy");
-            Assert.Equal("HDD4TB0003", Clipboard.GetTextAsync().Result);
+            Assert.Equal("HDD4TB0003", await Clipboard.GetTextAsync());
             Assert.Contains("Alert Info: Copy SN successful! [OK]", output.ToString());
         }
     
