@@ -72,7 +72,7 @@ namespace Phone
         }
 
         /// <summary>Runs an action on the main thread, then waits until the app has nothing left to do.</summary>
-        public void Do(Action action)
+        void Do(Action action)
         {
             Post(_ => action(), null);
             if (!SpinWait.SpinUntil(() => pending == 0 && running == 0, TimeSpan.FromSeconds(30)))
