@@ -4,6 +4,7 @@ using MarcTron.Plugin;
 using System;
 using System.Diagnostics;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -105,18 +106,18 @@ namespace cctvsupertool
         {
             if (await checkPermission())
             {
-                // Unsupported, disabled or denied location is ignored, so lat and lng keep their
-                // previous values.
+                // Unsupported, disabled or denied location, or a failed host name lookup, is
+                // ignored, so lat and lng keep their previous values.
                 try
                 {
-                    IPHostEntry heserver = Dns.GetHostEntry(Dns.GetHostName());
+                    IPHostEntry heserver = await Dns.GetHostEntryAsync(Dns.GetHostName());
                     if (heserver.AddressList.Length > 0)
                     {
                         name = heserver.AddressList[0].ToString();
                     }
 
                     var request = new GeolocationRequest(GeolocationAccuracy.Medium, TimeSpan.FromSeconds(100));
-                    var location = await Geolocation.GetLocationAsync();
+                    var location = await Geolocation.GetLocationAsync(request);
                     if (location != null)
                     {
                         // For example, 13.7563309 becomes 13.756331 in memory. Preferences keep
@@ -134,6 +135,9 @@ namespace cctvsupertool
                 {
                 }
                 catch (PermissionException)
+                {
+                }
+                catch (SocketException)
                 {
                 }
             }

@@ -64,10 +64,13 @@ namespace cctvsupertool.Pages
                     // the await completes.
                     await Task.Run(() =>
                     {
-                        var request = WebRequest.Create("http://warranty.example/api/auto/" + txtSN.Text);
-                        var sr = new StreamReader(request.GetResponse().GetResponseStream());
-                        warrantyinfo = sr.ReadToEnd();
-                        sr.Close();
+                        var request = WebRequest.Create("http://warranty.example/api/auto/" + Uri.EscapeDataString(txtSN.Text));
+                        using (var response = request.GetResponse())
+                        using (var sr = new StreamReader(response.GetResponseStream()))
+                        {
+                            warrantyinfo = sr.ReadToEnd();
+                            sr.Close();
+                        }
                         return Task.CompletedTask;
                     });
                     // An empty reply leaves the labels unchanged and raises no alert.

@@ -64,7 +64,7 @@ namespace Xamarin.Essentials
 
     public static class Geolocation
     {
-        public static Task<Location> GetLocationAsync()
+        public static Task<Location> GetLocationAsync(GeolocationRequest request)
         {
             var where = Environment.GetEnvironmentVariable("PHONE_LOCATION")
                 ?? throw new FeatureNotEnabledException("Location is switched off.");
