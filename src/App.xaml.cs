@@ -15,13 +15,13 @@ namespace cctvsupertool
     public partial class App : Application
     {
         /// <summary>
-        /// Sqr holds the last scanned serial. lat and lng hold the last location rounded to six
-        /// decimals. name holds the first resolved host address.
+        /// ScannedSerial holds the last scanned serial. lat and lng hold the last location rounded
+        /// to six decimals. hostAddress holds the first resolved host address.
         /// </summary>
-        public static string Sqr = "";
+        public static string ScannedSerial = "";
         public static double lat = 0.0;
         public static double lng = 0.0;
-        public static string name = "";
+        public static string hostAddress = "";
 
         public App()
         {
@@ -36,10 +36,10 @@ namespace cctvsupertool
             UI.showAdsCount = (Preferences.Get("ads", 0));
             UI.username = Preferences.Get(nameof(UI.username), "");
             UI.password = Preferences.Get(nameof(UI.password), "");
-            UI.isChanage = Preferences.Get("change", false);
+            UI.isChange = Preferences.Get("change", false);
             UI.webname = Preferences.Get("webname1", "");
             UI.isLogin = Preferences.Get("login", false);
-            UI.isregis = Preferences.Get("register", false);
+            UI.isRegister = Preferences.Get("register", false);
 
             // A saved login or the "change" flag skips the splash page and opens the shell
             // directly.
@@ -47,7 +47,7 @@ namespace cctvsupertool
             {
                 MainPage = new AppShell();
             }
-            else if (UI.isChanage)
+            else if (UI.isChange)
             {
                 MainPage = new AppShell();
             }
@@ -110,10 +110,10 @@ namespace cctvsupertool
                 // ignored, so lat and lng keep their previous values.
                 try
                 {
-                    IPHostEntry heserver = await Dns.GetHostEntryAsync(Dns.GetHostName());
-                    if (heserver.AddressList.Length > 0)
+                    IPHostEntry hostEntry = await Dns.GetHostEntryAsync(Dns.GetHostName());
+                    if (hostEntry.AddressList.Length > 0)
                     {
-                        name = heserver.AddressList[0].ToString();
+                        hostAddress = hostEntry.AddressList[0].ToString();
                     }
 
                     var request = new GeolocationRequest(GeolocationAccuracy.Medium, TimeSpan.FromSeconds(100));

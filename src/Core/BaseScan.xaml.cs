@@ -15,8 +15,8 @@ namespace cctvsupertool.Core
         }
 
         /// <summary>
-        /// Only the first detected barcode is read. Its parsed serial goes to App.Sqr and the
-        /// scanner page closes.
+        /// Only the first detected barcode is read. Its parsed serial goes to App.ScannedSerial and
+        /// the scanner page closes.
         /// </summary>
         void CameraView_OnDetected(object sender, OnDetectedEventArg e)
         {
@@ -32,7 +32,7 @@ namespace cctvsupertool.Core
                     // pair. For example, "SN:ABC123,MODEL:X" gives "ABC123".
                     if (result.Contains("SN"))
                     {
-                        App.Sqr = result.Split(',')[0].Split(':')[1];
+                        App.ScannedSerial = result.Split(',')[0].Split(':')[1];
                         await Navigation.PopModalAsync();
                     }
                     else
@@ -40,7 +40,7 @@ namespace cctvsupertool.Core
                         // Other codes take the second non-empty line. For example,
                         // "Model\r\nABC123" gives "ABC123".
                         var data = result.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
-                        App.Sqr = data[1];
+                        App.ScannedSerial = data[1];
                         await Navigation.PopModalAsync();
                     }
                     
@@ -49,7 +49,7 @@ namespace cctvsupertool.Core
                 {
                     // If parsing throws, such as when there is no ':' or fewer than two lines, the
                     // raw text is used as the serial.
-                    App.Sqr = result;
+                    App.ScannedSerial = result;
                     await Navigation.PopModalAsync();
                 }
             });

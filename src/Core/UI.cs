@@ -8,9 +8,9 @@ namespace cctvsupertool.Core
         public static int showAdsCount;
         public static string username;
         public static string password;
-        public static bool isChanage;
+        public static bool isChange;
         public static string webname;
         public static bool isLogin;
-        public static bool isregis;
+        public static bool isRegister;
     }
 }

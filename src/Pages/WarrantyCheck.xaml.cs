@@ -35,8 +35,8 @@ namespace cctvsupertool.Pages
                 // field.
                 x.Disappearing += delegate
                 {
-                    txtSN.Text = App.Sqr;
-                    App.Sqr = "";
+                    txtSN.Text = App.ScannedSerial;
+                    App.ScannedSerial = "";
                 };
                 await Navigation.PushModalAsync(x);
             }

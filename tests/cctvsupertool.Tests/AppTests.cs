@@ -190,7 +190,7 @@ namespace cctvsupertool.Tests
             Start("login=true", "resume");
             Assert.Equal((13.756331, 100.501765), (App.lat, App.lng));
             Assert.Contains("latitude=13.7563309\nlongitude=100.5017651", File.ReadAllText(preferences));
-            Assert.NotEmpty(App.name);
+            Assert.NotEmpty(App.hostAddress);
         }
 
         [Fact]
