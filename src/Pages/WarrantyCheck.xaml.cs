@@ -11,7 +11,7 @@ namespace cctvsupertool.Pages
 {
     public partial class WarrantyCheck
     {
-        private class WanInfo
+        private class WarrantyInfo
         {
             public string Brand { get; set; }
             public string SN { get; set; }
@@ -29,16 +29,16 @@ namespace cctvsupertool.Pages
         {
             if (await Methods.AskForRequiredPermission())
             {
-                BaseScan x = new BaseScan();
+                BaseScan scanPage = new BaseScan();
 
                 // Copies the scanned value when the scanner page closes, then clears the shared
                 // field.
-                x.Disappearing += delegate
+                scanPage.Disappearing += delegate
                 {
                     txtSN.Text = App.ScannedSerial;
                     App.ScannedSerial = "";
                 };
-                await Navigation.PushModalAsync(x);
+                await Navigation.PushModalAsync(scanPage);
             }
             else
             {
@@ -76,7 +76,7 @@ namespace cctvsupertool.Pages
                     // An empty reply leaves the labels unchanged and raises no alert.
                     if (!string.IsNullOrWhiteSpace(warrantyinfo))
                     {
-                        var item = JsonConvert.DeserializeObject<WanInfo>(warrantyinfo);
+                        var item = JsonConvert.DeserializeObject<WarrantyInfo>(warrantyinfo);
                         txtBrand.Text = item.Brand;
                         txtSN2.Text = item.SN;
                         txtProduct.Text = item.Product;
