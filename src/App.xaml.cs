@@ -33,7 +33,7 @@ namespace cctvsupertool
         {
             // A positive saved "ads" count is the only thing that triggers the AdMob
             // initialization below.
-            UI.showAdsCount = (Preferences.Get("ads", 0));
+            UI.showAdsCount = Preferences.Get("ads", 0);
             UI.username = Preferences.Get(nameof(UI.username), "");
             UI.password = Preferences.Get(nameof(UI.password), "");
             UI.isChange = Preferences.Get("change", false);

@@ -1,6 +1,5 @@
 using GoogleVisionBarCodeScanner;
 using System;
-using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -20,8 +19,7 @@ namespace cctvsupertool.Core
         /// </summary>
         void CameraView_OnDetected(object sender, OnDetectedEventArg e)
         {
-            List<BarcodeResult> results = e.BarcodeResults;
-            var result = results[0].DisplayValue;
+            var result = e.BarcodeResults[0].DisplayValue;
 
             // Reading the serial and closing the page are both run on the main thread.
             Device.BeginInvokeOnMainThread(async () =>

@@ -71,7 +71,6 @@ namespace cctvsupertool.Pages
                             warrantyinfo = sr.ReadToEnd();
                             sr.Close();
                         }
-                        return Task.CompletedTask;
                     });
                     // An empty reply leaves the labels unchanged and raises no alert.
                     if (!string.IsNullOrWhiteSpace(warrantyinfo))
