@@ -62,9 +62,9 @@ namespace cctvsupertool.Pages
                 {
                     // The blocking request runs off the UI thread; warrantyinfo is read only after
                     // the await completes.
+                    var request = WebRequest.Create("http://warranty.example/api/auto/" + Uri.EscapeDataString(txtSN.Text));
                     await Task.Run(() =>
                     {
-                        var request = WebRequest.Create("http://warranty.example/api/auto/" + Uri.EscapeDataString(txtSN.Text));
                         using (var response = request.GetResponse())
                         using (var sr = new StreamReader(response.GetResponseStream()))
                         {
